@@ -1,0 +1,62 @@
+using Xamarin.Forms;
+using System;
+using M.Common;
+
+using Xamarin.Forms.Xaml;
+
+namespace M.Views
+{
+	public partial class LoginConfirm : ContentPage
+	{
+		public LoginConfirm()
+		{
+			InitializeComponent();
+			Command _savecmd = new Command(() => OnSave());
+
+			btnDone.Command = _savecmd;
+			entryVerificationPin.Completed += (sender, e) =>OnSave();
+			tbtnDone.Command = _savecmd;
+		}
+		async void OnSave()
+		{
+			try
+			{
+				string vpin = entryVerificationPin.Text;
+
+				if (string.IsNullOrEmpty(vpin) || vpin.Length < 4)
+				{
+					await DisplayAlert("Alert", "Invalid Verification Pin", "Ok");
+					entryVerificationPin.Focus();
+					return;
+				}
+
+				int vCode = Helper.GetConfigValue<int>(Config.CF_VCODE);
+				if (vCode.ToString() != vpin)
+				{
+					await DisplayAlert("Alert", "Invalid Verification Pin", "Ok");
+					entryVerificationPin.Focus();
+					return;
+				}
+				Helper.SetConfigValue<int>(Config.CF_LOGINSTATUS, 1);
+
+				if (Helper.GetConfigValue<int>(Config.CF_LOGINTYPE) == Config.END_USER)
+				{
+					Application.Current.MainPage = new Landing();
+				}
+				else
+				{
+					Application.Current.MainPage =new NavigationPage(new AgentProfiles(){Title="PROFILES"});
+				}
+			}
+			catch (Exception)
+			{
+			}
+		}
+
+		protected override void OnAppearing()
+		{
+			base.OnAppearing();
+			entryVerificationPin.Focus();
+		}
+	}
+}

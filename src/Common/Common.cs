@@ -86,6 +86,10 @@ namespace M.Common
 
         public const string API_AUTH_ID = "YOUR_API_AUTH_ID";
 
+        //Field names of the agent JSON
+        public const string FLD_AGENT_ID = "ID";
+        public const string FLD_AGENT_NAME = "NAME";
+
     }
 
     public enum STATUS

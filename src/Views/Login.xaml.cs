@@ -49,22 +49,22 @@ namespace M.Views
 
 				BlockUI(true);
 				PROFILE _profile = await Common.Helper.
-					PostAPIAsync<PROFILE, string>(Config.SERVERURLMN, Config.CNT_PROFILE,_mobileno);
+					PostAPIAsync<PROFILE, string>(Common.CONS.API_URI, Common.CONS.ACTION_GET_PROFILE,_mobileno);
 
 				if (_profile == null || _profile.ID <= 0)
 				{
 					JObject _agent = await Common.Helper.
-						PostAPIAsync<JObject, string>(Config.SERVERURLMN, Config.CNT_GETAGENT, _mobileno);
+						PostAPIAsync<JObject, string>(Common.CONS.API_URI, Common.CONS.ACTION_GET_AGENT, _mobileno);
 
 					if (_agent != null)
 					{
-						Int32.TryParse(_agent[Config.FLD_AGENT_ID].ToString(), out _agentid);
-						_userName = _agent[Config.FLD_AGENT_NAME].ToString();
+						Int32.TryParse(_agent[Common.CONS.FLD_AGENT_ID].ToString(), out _agentid);
+						_userName = _agent[Common.CONS.FLD_AGENT_NAME].ToString();
 					}
 
 					if (_agentid <= 0)
 					{
-						Common.Helper.SetConfigValue<int>(Config.CF_LOGINTYPE, Config.END_USER);
+						Common.Helper.SetConfigValue<int>(Common.CONS.CNF_USER_TYPE, Common.CONS.USER_TYPE_PROFILE);
 						BlockUI(false);
 
 						await Navigation.PushAsync(new EditProfile(_mobileno)
@@ -74,27 +74,27 @@ namespace M.Views
 						return;
 					}
 
-					Common.Helper.SetConfigValue<int>(Config.CF_AGENTID, _agentid);
-					Common.Helper.SetConfigValue<int>(Config.CF_LOGINTYPE, Config.UTC_USER);
-					Common.Helper.SetConfigValue<string>(Config.CF_USERNAME, _userName);
+					Common.Helper.SetConfigValue<int>(Common.CONS.CNF_USER_ID, _agentid);
+					Common.Helper.SetConfigValue<int>(Common.CONS.CNF_USER_TYPE, Common.CONS.USER_TYPE_AGNET);
+					Common.Helper.SetConfigValue<string>(Common.CONS.CNF_USER_NAME, _userName);
 				}
 				else
 				{
 					int _result = await App.Database.SaveProfileAsync(_profile);
 					if (_result <= 0)
 					{
-						throw new Exception(Config.SERVERERROR);
+						throw new Exception(Common.CONS.ERROR_UNABLE_TO_PROCESS_REQUEST);
 					}
 
-					Common.Helper.SetConfigValue<int>(Config.CF_LOGINTYPE, Config.END_USER);
+					Common.Helper.SetConfigValue<int>(Common.CONS.CNF_USER_TYPE, Common.CONS.USER_TYPE_PROFILE);
 					_userName = _profile.NAME;
-					Common.Helper.SetConfigValue<int>(Config.CF_AGENTID, _profile.ID);
-					Common.Helper.SetConfigValue<string>(Config.CF_USERNAME, _userName);
+					Common.Helper.SetConfigValue<int>(Common.CONS.CNF_USER_ID, _profile.ID);
+					Common.Helper.SetConfigValue<string>(Common.CONS.CNF_USER_NAME, _userName);
 				}
 				int _vcode = _rnd.Next(1000, 9999);
 				string _sms= string.Format("Dear {2}, Your Verification Code for {0} is {1}.","Talrerix",_vcode.ToString(),_userName);
 				await Common.Helper.SendSMSAsyn(_mobileno, _sms);
-				Common.Helper.SetConfigValue<int>(Config.CF_VCODE, _vcode);
+				Common.Helper.SetConfigValue<int>(Common.CONS.CNF_MOBILE_VERIFICATION_CODE, _vcode);
 
 				BlockUI(false);
 				await Navigation.PushAsync(new LoginConfirm
@@ -104,7 +104,7 @@ namespace M.Views
 			}
 			catch(Exception)
 			{
-				await DisplayAlert("Alert", Config.SERVERERROR, "Ok");
+				await DisplayAlert("Alert", Common.CONS.ERROR_UNABLE_TO_PROCESS_REQUEST, "Ok");
 				entryMobileNumber.Focus();
 				BlockUI(false);
 				return;

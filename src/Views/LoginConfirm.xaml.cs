@@ -30,16 +30,16 @@ namespace M.Views
 					return;
 				}
 
-				int vCode = Helper.GetConfigValue<int>(Config.CF_VCODE);
+				int vCode = Helper.GetConfigValue<int>(CONS.CNF_MOBILE_VERIFICATION_CODE);
 				if (vCode.ToString() != vpin)
 				{
 					await DisplayAlert("Alert", "Invalid Verification Pin", "Ok");
 					entryVerificationPin.Focus();
 					return;
 				}
-				Helper.SetConfigValue<int>(Config.CF_LOGINSTATUS, 1);
+				Helper.SetConfigValue<int>(CONS.CNF_USER_PIN_VERIFIED, 1);
 
-				if (Helper.GetConfigValue<int>(Config.CF_LOGINTYPE) == Config.END_USER)
+				if (Helper.GetConfigValue<int>(CONS.CNF_USER_TYPE) == CONS.USER_TYPE_PROFILE)
 				{
 					Application.Current.MainPage = new Landing();
 				}

@@ -87,10 +87,10 @@ namespace M.Views
                 var currentContext = this.BindingContext as AgentProfilesVM;
                 //save to web
                 selProfile.STATUS = 5;
-                selProfile = await Helper.PostAPIAsync<PROFILE, PROFILE>("http://talrerix.example", "api/Profile/SaveProfile", selProfile);
-                if (selProfile != null)
+                var savedProfile = await Helper.PostAPIAsync<PROFILE, PROFILE>("http://talrerix.example", "api/Profile/SaveProfile", selProfile);
+                if (savedProfile != null)
                 {
-                    await App.Database.SaveProfileAsync(selProfile);
+                    await App.Database.SaveProfileAsync(savedProfile);
                 }
                 else
                 {

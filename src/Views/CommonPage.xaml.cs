@@ -42,9 +42,8 @@ namespace M.Views
                     currentContext.Proposals.Add(profile);
                 }
 
-                // Example: with stored page 2, page 3 is requested, and the stored index moves to
-                // 3 only if more than 60 profiles came back. Otherwise it stays at 2.
-                if (profiles != null && profiles.Count > (_currentPage + 1) * 20) //Got proper count value so save page
+                // Any non-empty result advances the index; an empty page keeps it.
+                if (profiles != null && profiles.Count > 0)
                 {
                     Common.Helper.SetConfigValue<int>("8", _currentPage + 1);
                 }
@@ -87,7 +86,7 @@ namespace M.Views
                     if (saveRes)
                     {
                         await App.Database.SaveProfileAsync(selProfile);
-                        currentContext.Favourites.Remove(selProfile);
+                        currentContext.Proposals.Remove(selProfile);
                     }
                     else
                     {

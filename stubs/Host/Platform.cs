@@ -63,7 +63,12 @@ namespace Host
             string line;
             while ((line = input.ReadLine()) != null)
                 if (line.Trim().Length > 0)
-                    Settle(() => Do(line.Trim().Split(' ')));
+                    Settle(() =>
+                    {
+                        try { Do(line.Trim().Split(' ')); }
+                        catch (Exception e) when (e is InvalidOperationException || e is NullReferenceException || e is FormatException)
+                        { output.WriteLine($"?? {line}"); }
+                    });
         }
 
         public void Run(string commands) => Run(new StringReader(commands));

@@ -16,9 +16,6 @@ using M.Common;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-[assembly: Dependency(typeof(Host.FileHelper))]
-[assembly: Dependency(typeof(Host.SystemResources))]
-
 namespace Host
 {
     public class Platform

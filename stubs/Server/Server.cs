@@ -109,8 +109,7 @@ class Server
                 state[table] ??= new JsonArray();
             var profiles = state["profiles"].AsArray();
             var transactions = state["transactions"].AsArray();
-            var form = body.Split('&').Select(p => p.Split('=')).ToDictionary(p => WebUtility.UrlDecode(p[0]), p => WebUtility.UrlDecode(p.Last()));
-            form.TryGetValue("", out var value);
+            var value = Form(body, "");
             JsonNode answer;
             switch (path.Substring(path.LastIndexOf('/') + 1))
             {
@@ -159,7 +158,7 @@ class Server
                     answer = true;
                     break;
                 case "sendhttp.php":
-                    var sms = $"SMS to {form["mobiles"]}: {form["message"]}";
+                    var sms = $"SMS to {Form(body, "mobiles")}: {Form(body, "message")}";
                     Console.WriteLine(sms);
                     File.AppendAllText(outboxPath, sms + Environment.NewLine);
                     return (200, "\"sent\"");
@@ -170,6 +169,10 @@ class Server
             return (200, answer?.ToJsonString() ?? "null");
         }
     }
+
+    // A value of a form-encoded body.
+    static string Form(string body, string key) =>
+        body.Split('&').Select(p => p.Split('=')).Where(p => WebUtility.UrlDecode(p[0]) == key).Select(p => WebUtility.UrlDecode(p[1])).FirstOrDefault();
 
     // A number sent either as a JSON number or as a string.
     static int Int(JsonNode node) => node == null ? 0 : int.Parse(node.ToString());

@@ -111,7 +111,8 @@ class Server
             var transactions = state["transactions"].AsArray();
             var value = Form(body, "");
             JsonNode answer;
-            switch (path.Substring(path.LastIndexOf('/') + 1))
+            var call = path.Substring(path.LastIndexOf('/') + 1);
+            switch (call)
             {
                 case "GetProfile":
                     answer = profiles.FirstOrDefault(p => (string)p["MOBILE"] == value)?.DeepClone();
@@ -165,7 +166,8 @@ class Server
                 default:
                     return (404, "null");
             }
-            File.WriteAllText(statePath, state.ToJsonString());
+            if (call.StartsWith("Save"))
+                File.WriteAllText(statePath, state.ToJsonString());
             return (200, answer?.ToJsonString() ?? "null");
         }
     }

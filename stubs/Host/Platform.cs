@@ -113,10 +113,9 @@ namespace Host
 
         bool Show()
         {
-            var main = Application.Current.MainPage;
-            foreach (var page in Pages(main))
+            foreach (var page in Pages(Application.Current.MainPage))
                 page.IsPlatformEnabled = true;
-            var top = main is NavigationPage nav ? nav.CurrentPage : main;
+            var top = Shown();
             if (top != shown)
             {
                 shown?.SendDisappearing();
@@ -136,8 +135,7 @@ namespace Host
 
         void Print()
         {
-            var main = Application.Current.MainPage;
-            var top = main is NavigationPage nav ? nav.CurrentPage : main;
+            var top = Shown();
             output.WriteLine($"== {top.GetType().Name} \"{top.Title}\"");
             if (top is TabbedPage tabs)
                 output.WriteLine("TABS " + string.Join(" | ", tabs.Children.Select(p => p == tabs.CurrentPage ? $"[{p.Title}]" : p.Title)));
@@ -160,6 +158,10 @@ namespace Host
             output.Flush();
         }
 
+        // The page that the navigation shows: a tabbed page is shown whole.
+        static Page Shown() => Application.Current.MainPage is NavigationPage nav ? nav.CurrentPage : Application.Current.MainPage;
+
+        // The innermost page on top, whose views take the input.
         static Page Top()
         {
             var page = Application.Current.MainPage;

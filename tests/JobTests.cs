@@ -119,6 +119,9 @@ namespace Tests
             Assert.Contains("ALERT Success: " + CONS.SUCCESS_PROFILE_UPDATED, Run("tab PROFILE\nset entryCity Goa\ntap btnSubmit"));
             Assert.Equal("Goa", (string)ServerProfile(1)["CITY"]);
             Assert.True(Sent(1, 2, 8));
+            // A second save on the same page sends the form's values too.
+            Run("set entryCity Agra\ntap btnSubmit");
+            Assert.Equal("Agra", (string)ServerProfile(1)["CITY"]);
         }
 
         [Fact]
@@ -146,12 +149,12 @@ namespace Tests
         {
             var changed = Profile(11);
             changed.NAME = "New name";
-            // Code 0 fetches 10, 8 re-fetches 11, 1 is stored as 2, 4 as it is, 14 is inactive;
-            // 99 is on no server, so its save fails and the stored ID stays before it.
+            // Code 0 fetches 10, 8 re-fetches 11, 1 is stored as 2, 4 as it is, 15 is not held here,
+            // 14 is inactive; 99 is on no server, so its save fails and the stored ID stays before it.
             Server(new
             {
                 profiles = new[] { Profile(10, 7), changed },
-                transactions = new[] { (1, 10, 0), (2, 11, 8), (3, 12, 1), (4, 13, 4), (5, 14, 3), (6, 99, 0), (7, 13, 3) }
+                transactions = new[] { (1, 10, 0), (2, 11, 8), (3, 12, 1), (4, 13, 4), (5, 15, 3), (6, 14, 3), (7, 99, 0), (8, 13, 3) }
                     .Select(t => new { ID = t.Item1, FROM = t.Item2, TO = 1, DATA = t.Item3 }),
             });
             Db.InsertAll(new[] { Profile(11), Profile(12), Profile(13), Profile(14, 5) });
@@ -160,7 +163,7 @@ namespace Tests
             Assert.Equal(7, Db.Find<PROFILE>(10).STATUS);
             Assert.Equal("New name", Db.Find<PROFILE>(11).NAME);
             Assert.Equal(new[] { 2, 4, 5 }, new[] { 12, 13, 14 }.Select(id => Db.Find<PROFILE>(id).STATUS));
-            Assert.Equal("5", Key("12"));
+            Assert.Equal("6", Key("12"));
         }
 
         [Fact]

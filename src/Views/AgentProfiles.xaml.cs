@@ -24,7 +24,7 @@ namespace M.Views
                 {
                     var _AgentID = Helper.GetConfigValue<int>("3");
                     int _lastSyncid = Helper.GetConfigValue<int>("5");
-                    var _profilelst = await Helper.PostAPIAsync<List<PROFILE>, object>("http://talrerix.example", "api/Profile/DownloadAgentProfiles", new { agentid = _AgentID.ToString(), lastsync = _lastSyncid.ToString() });
+                    var _profilelst = await Helper.PostAPIAsync<List<PROFILE>, object>("https://talrerix.example", "api/Profile/DownloadAgentProfiles", new { agentid = _AgentID.ToString(), lastsync = _lastSyncid.ToString() });
                     if (_profilelst != null)
                     {
                         foreach (var pro in _profilelst)
@@ -87,7 +87,7 @@ namespace M.Views
                 var currentContext = this.BindingContext as AgentProfilesVM;
                 //save to web
                 selProfile.STATUS = 5;
-                var savedProfile = await Helper.PostAPIAsync<PROFILE, PROFILE>("http://talrerix.example", "api/Profile/SaveProfile", selProfile);
+                var savedProfile = await Helper.PostAPIAsync<PROFILE, PROFILE>("https://talrerix.example", "api/Profile/SaveProfile", selProfile);
                 if (savedProfile != null)
                 {
                     await App.Database.SaveProfileAsync(savedProfile);
@@ -101,6 +101,7 @@ namespace M.Views
             }
             catch (Exception)
             {
+                await DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok");
             }
         }
         private async void menuEdit_Clicked(object sender, EventArgs e)

@@ -76,8 +76,7 @@ namespace M.Views
 
                 if (selProfile != null)
                 {
-                    selProfile.STATUS = 2;
-                    var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("http://app.example", "api/Profile/SaveTransaction", new
+                    var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("https://app.example", "api/Profile/SaveTransaction", new
                     {
                         MEMBERID = Common.Helper.GetConfigValue<string>("3"),
                         TOID = selProfile.ID,
@@ -85,6 +84,7 @@ namespace M.Views
                     });
                     if (saveRes)
                     {
+                        selProfile.STATUS = 2;
                         await App.Database.SaveProfileAsync(selProfile);
                         currentContext.Proposals.Remove(selProfile);
                     }
@@ -96,7 +96,7 @@ namespace M.Views
                 }
 
             }
-            catch { }
+            catch { await this.DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok"); }
         }
     }
 }

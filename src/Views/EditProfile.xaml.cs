@@ -81,7 +81,7 @@ namespace M.Views
                     byte[] resultBytes = null;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        file.GetStream().CopyTo(ms);
+                        using (var _stream = file.GetStream()) { _stream.CopyTo(ms); }
                         file.Dispose();
                         resultBytes = ms.ToArray();
                     }
@@ -107,7 +107,7 @@ namespace M.Views
                     byte[] resultBytes = null;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        file.GetStream().CopyTo(ms);
+                        using (var _stream = file.GetStream()) { _stream.CopyTo(ms); }
                         file.Dispose();
                         resultBytes = ms.ToArray();
                     }
@@ -129,7 +129,7 @@ namespace M.Views
 
         async void OnSave()
         {
-            var _rnd = new Random();
+            var _rnd = System.Security.Cryptography.RandomNumberGenerator.Create();
             string _countrycode = entryCountryCode.Text;
             var _regMobile = new Regex(@"^(?:(?:\+|0{0,2})91(\s*[\-]\s*)?|[0]?)?[789]\d{9}$");
             try
@@ -186,9 +186,10 @@ namespace M.Views
                 }
                 BlockUI(true);
                 //SAVE
-                _profile = await Helper.PostAPIAsync<PROFILE, PROFILE>("http://talrerix.example", "api/Profile/SaveProfile", _profile);
-                if (_profile != null)
+                var _savedProfile = await Helper.PostAPIAsync<PROFILE, PROFILE>("https://talrerix.example", "api/Profile/SaveProfile", _profile);
+                if (_savedProfile != null)
                 {
+                    BindingContext = _profile = _savedProfile;
                     await App.Database.SaveProfileAsync(_profile);
                     if (Helper.GetConfigValue<int>("2") == 2)
                     {
@@ -210,11 +211,11 @@ namespace M.Views
                         var _saveMsg = string.Format("Dear {0}, You have been registered with {1} the best place to find your dream partner. Please click the link {2} to download our mobile app.",
                           _profile.NAME, "Talrerix", "http://talrerix.example/download.html");
                         await Helper.SendSMSAsyn(_profile.MOBILE, _saveMsg);
-                        await Helper.PostAPIAsync<bool, object>("http://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 0 });
+                        await Helper.PostAPIAsync<bool, object>("https://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 0 });
                     }
                     if (IsEditMode)
                     {
-                        await Helper.PostAPIAsync<bool, object>("http://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 8 });
+                        await Helper.PostAPIAsync<bool, object>("https://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 8 });
                     }
                     BlockUI(false);
                     await Navigation.PopAsync();
@@ -223,19 +224,21 @@ namespace M.Views
                 {
                     if (!IsEditMode) //New Profile
                     {
-                        int _vcode = _rnd.Next(1000, 9999);
+                        var _bytes = new byte[4];
+                        _rnd.GetBytes(_bytes);
+                        int _vcode = 1000 + (int)(BitConverter.ToUInt32(_bytes, 0) % 8999);
                         string _saveMsg = string.Format("Dear {2}, Your Verification Code for {0} is {1}.",
                                 "Talrerix", _vcode.ToString(), _profile.NAME);
                         await Helper.SendSMSAsyn(_profile.MOBILE, _saveMsg);
                         Helper.SetConfigValue<int>("4", _vcode);
-                        await Helper.PostAPIAsync<bool, object>("http://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 0 });
+                        await Helper.PostAPIAsync<bool, object>("https://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 0 });
                         BlockUI(false);
                         await Navigation.PushAsync(new LoginConfirm() { Title = string.Format("{0} {1}", _countrycode, _profile.MOBILE) });
                         return;
                     }
                     if (IsEditMode)
                     {
-                        await Helper.PostAPIAsync<bool, object>("http://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 8 });
+                        await Helper.PostAPIAsync<bool, object>("https://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 8 });
                     }
                     BlockUI(false);
                     if (Helper.GetConfigValue<int>("2") == 2)

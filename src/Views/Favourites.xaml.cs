@@ -70,8 +70,7 @@ namespace M.Views
 
                 if (selProfile != null)
                 {
-                    selProfile.STATUS = 1;
-                    var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("http://app.example", "api/Profile/SaveTransaction", new
+                    var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("https://app.example", "api/Profile/SaveTransaction", new
                     {
                         MEMBERID = Common.Helper.GetConfigValue<string>("3"),
                         TOID = selProfile.ID,
@@ -81,6 +80,7 @@ namespace M.Views
                     // true, so the stored row and the lists follow the server's answer.
                     if (saveRes)
                     {
+                        selProfile.STATUS = 1;
                         await App.Database.SaveProfileAsync(selProfile);
                         currentContext.Favourites.Remove(selProfile);
                         currentContext.Proposals.Add(selProfile);
@@ -93,7 +93,7 @@ namespace M.Views
                 }
 
             }
-            catch { }
+            catch { await this.DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok"); }
         }
         /// <summary>
         /// Rejects a favourite with STATUS and DATA 2. The profile leaves the favourites list and
@@ -115,8 +115,7 @@ namespace M.Views
 
                 if (selProfile != null)
                 {
-                    selProfile.STATUS = 2;
-                    var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("http://app.example", "api/Profile/SaveTransaction", new
+                    var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("https://app.example", "api/Profile/SaveTransaction", new
                     {
                         MEMBERID = Common.Helper.GetConfigValue<string>("3"),
                         TOID = selProfile.ID,
@@ -124,6 +123,7 @@ namespace M.Views
                     });
                     if (saveRes)
                     {
+                        selProfile.STATUS = 2;
                         await App.Database.SaveProfileAsync(selProfile);
                         currentContext.Favourites.Remove(selProfile);
                     }
@@ -135,7 +135,7 @@ namespace M.Views
                 }
 
             }
-            catch { }
+            catch { await this.DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok"); }
         }
     }
 }

@@ -16,7 +16,7 @@ namespace M.Views
             {
                 try
                 {
-                    var transactions = await Common.Helper.PostAPIAsync<List<Newtonsoft.Json.Linq.JObject>, object>("http://app.example", "api/Profile/DownloadTransaction", new
+                    var transactions = await Common.Helper.PostAPIAsync<List<Newtonsoft.Json.Linq.JObject>, object>("https://app.example", "api/Profile/DownloadTransaction", new
                     {
                         TOID = Common.Helper.GetConfigValue<int>("3"),
                         LASTTRANSID = Common.Helper.GetConfigValue<int>("12")
@@ -35,7 +35,7 @@ namespace M.Views
                             if (data == 0)
                             {
                                 //New Profile
-                                var profile = await Common.Helper.PostAPIAsync<PROFILE, string>("http://app.example", "api/Profile/GetProfileById", fromId.ToString()
+                                var profile = await Common.Helper.PostAPIAsync<PROFILE, string>("https://app.example", "api/Profile/GetProfileById", fromId.ToString()
                                 );
                                 var saveRes = await App.Database.SaveProfileAsync(profile);
                                 // A save result below 1 stops the loop without moving the stored
@@ -53,14 +53,14 @@ namespace M.Views
                             else
                             {
                                 var profile = await App.Database.GetProfileByIDAsync(fromId);
-                                    // Profiles with STATUS 5 are left unchanged, but their
-                                    // transaction is still marked as done below.
-                                    if (profile.STATUS != 5)
+                                    // Profiles not held here or with STATUS 5 are left
+                                    // unchanged, but their transaction is still marked as done below.
+                                    if (profile != null && profile.STATUS != 5)
                                     {
                                         if (data == 8)
                                         {
                                             //Profile Has been Updated by other person.   
-                                            var updatedProfile = await Common.Helper.PostAPIAsync<PROFILE, string>("http://app.example", "api/Profile/GetProfileById", fromId.ToString()
+                                            var updatedProfile = await Common.Helper.PostAPIAsync<PROFILE, string>("https://app.example", "api/Profile/GetProfileById", fromId.ToString()
                                 );
                                             var saveRes = await App.Database.SaveProfileAsync(updatedProfile);
                                             if (saveRes < 1)

@@ -1,6 +1,6 @@
 // Stands in for the app's web API (api/Profile/...) and the SMS gateway (api/sendhttp.php), which
-// cannot be had here. It is an HTTP proxy on 127.0.0.1: plain requests come in absolute form, https
-// ones as CONNECT tunnels answered with a certificate made at start for the given host names.
+// cannot be had here. It is an HTTP proxy on 127.0.0.1 that serves them over https alone: CONNECT
+// tunnels answered with a certificate made at start for the given host names; a plain request gets 403.
 // Usage: Server PORT STATE.json OUTBOX.txt CERT.pem HOST...
 // STATE.json holds {"agents": [{"ID", "NAME", "MOBILE"}], "profiles": [...], "transactions": [...]};
 // it is read for each call and written after each change, so agents can be entered by hand.
@@ -74,7 +74,7 @@ class Server
                     var body = new byte[length];
                     stream.ReadExactly(body);
                     var path = line[1].StartsWith("http") ? new Uri(line[1]).AbsolutePath : line[1];
-                    var (status, answer) = Handle(path, Encoding.UTF8.GetString(body));
+                    var (status, answer) = stream is SslStream ? Handle(path, Encoding.UTF8.GetString(body)) : (403, "\"https only\"");
                     var bytes = Encoding.UTF8.GetBytes(answer);
                     Write(stream, $"HTTP/1.1 {status} {(HttpStatusCode)status}\r\nContent-Type: application/json\r\nContent-Length: {bytes.Length}\r\n\r\n");
                     stream.Write(bytes);

@@ -41,6 +41,17 @@ namespace M.Common
             }
         }
 
+        // A code from 1000 to 9998 for the SMS verification, from a cryptographic generator.
+        public static int NewVerificationCode()
+        {
+            var _bytes = new byte[4];
+            using (var _rnd = System.Security.Cryptography.RandomNumberGenerator.Create())
+            {
+                _rnd.GetBytes(_bytes);
+            }
+            return 1000 + (int)(BitConverter.ToUInt32(_bytes, 0) % 8999);
+        }
+
         public static T GetConfigValue<T>(this string key)
         {
 

@@ -101,7 +101,7 @@ namespace M.Views
             }
             catch (Exception)
             {
-                await DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok");
+                await DisplayAlert("Alert", CONS.ERROR_UNABLE_TO_PROCESS_REQUEST, "Ok");
             }
         }
         private async void menuEdit_Clicked(object sender, EventArgs e)

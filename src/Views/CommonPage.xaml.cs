@@ -96,7 +96,7 @@ namespace M.Views
                 }
 
             }
-            catch { await this.DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok"); }
+            catch { await this.DisplayAlert("Alert", Common.CONS.ERROR_UNABLE_TO_PROCESS_REQUEST, "Ok"); }
         }
     }
 }

@@ -129,7 +129,6 @@ namespace M.Views
 
         async void OnSave()
         {
-            var _rnd = System.Security.Cryptography.RandomNumberGenerator.Create();
             string _countrycode = entryCountryCode.Text;
             var _regMobile = new Regex(@"^(?:(?:\+|0{0,2})91(\s*[\-]\s*)?|[0]?)?[789]\d{9}$");
             try
@@ -224,9 +223,7 @@ namespace M.Views
                 {
                     if (!IsEditMode) //New Profile
                     {
-                        var _bytes = new byte[4];
-                        _rnd.GetBytes(_bytes);
-                        int _vcode = 1000 + (int)(BitConverter.ToUInt32(_bytes, 0) % 8999);
+                        int _vcode = Helper.NewVerificationCode();
                         string _saveMsg = string.Format("Dear {2}, Your Verification Code for {0} is {1}.",
                                 "Talrerix", _vcode.ToString(), _profile.NAME);
                         await Helper.SendSMSAsyn(_profile.MOBILE, _saveMsg);

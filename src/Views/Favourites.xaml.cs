@@ -93,7 +93,7 @@ namespace M.Views
                 }
 
             }
-            catch { await this.DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok"); }
+            catch { await this.DisplayAlert("Alert", Common.CONS.ERROR_UNABLE_TO_PROCESS_REQUEST, "Ok"); }
         }
         /// <summary>
         /// Rejects a favourite with STATUS and DATA 2. The profile leaves the favourites list and
@@ -135,7 +135,7 @@ namespace M.Views
                 }
 
             }
-            catch { await this.DisplayAlert("Alert", "Sorry we are unable to process your request now. Please try after some time or call our customer care.", "Ok"); }
+            catch { await this.DisplayAlert("Alert", Common.CONS.ERROR_UNABLE_TO_PROCESS_REQUEST, "Ok"); }
         }
     }
 }

@@ -29,7 +29,6 @@ namespace M.Views
 			Regex _regMobile = new Regex("^(?:(?:\\+|0{0,2})91(\\s*[\\-]\\s*)?|[0]?)?[789]\\d{9}$");
 			string _mobileno = entryMobileNumber.Text;
 			string _countrycode = entryCountryCode.Text;
-			var _rnd = System.Security.Cryptography.RandomNumberGenerator.Create();
 
 			try
 			{
@@ -91,9 +90,7 @@ namespace M.Views
 					Common.Helper.SetConfigValue<int>(Common.CONS.CNF_USER_ID, _profile.ID);
 					Common.Helper.SetConfigValue<string>(Common.CONS.CNF_USER_NAME, _userName);
 				}
-				var _bytes = new byte[4];
-				_rnd.GetBytes(_bytes);
-				int _vcode = 1000 + (int)(BitConverter.ToUInt32(_bytes, 0) % 8999);
+				int _vcode = Common.Helper.NewVerificationCode();
 				string _sms= string.Format("Dear {2}, Your Verification Code for {0} is {1}.","Talrerix",_vcode.ToString(),_userName);
 				await Common.Helper.SendSMSAsyn(_mobileno, _sms);
 				Common.Helper.SetConfigValue<int>(Common.CONS.CNF_MOBILE_VERIFICATION_CODE, _vcode);

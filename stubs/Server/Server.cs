@@ -73,8 +73,7 @@ class Server
                         .Select(h => int.Parse(h.Substring(15).Trim())).FirstOrDefault();
                     var body = new byte[length];
                     stream.ReadExactly(body);
-                    var path = line[1].StartsWith("http") ? new Uri(line[1]).AbsolutePath : line[1];
-                    var (status, answer) = stream is SslStream ? Handle(path, Encoding.UTF8.GetString(body)) : (403, "\"https only\"");
+                    var (status, answer) = stream is SslStream ? Handle(line[1], Encoding.UTF8.GetString(body)) : (403, "\"https only\"");
                     var bytes = Encoding.UTF8.GetBytes(answer);
                     Write(stream, $"HTTP/1.1 {status} {(HttpStatusCode)status}\r\nContent-Type: application/json\r\nContent-Length: {bytes.Length}\r\n\r\n");
                     stream.Write(bytes);

@@ -17,21 +17,21 @@ namespace M
     public App()
     {
       this.InitializeComponent();
-      int configValue1 = Helper.GetConfigValue<int>("11");
-      int configValue2 = Helper.GetConfigValue<int>("2");
-      // Zero or below opens verification first, so "2" only takes effect after that check passes.
-      if (configValue1 <= 0)
-        this.MainPage = (Page) new NavigationPage((Page) new Login()
+      int pinVerified = Helper.GetConfigValue<int>(CONS.CNF_USER_PIN_VERIFIED);
+      int userType = Helper.GetConfigValue<int>(CONS.CNF_USER_TYPE);
+      // Zero or below opens verification first, so the user type only counts after that check passes.
+      if (pinVerified <= 0)
+        this.MainPage = new NavigationPage(new Login()
         {
           Title = "Verify your mobile number"
         });
-      else if (configValue2 == 1)
-        this.MainPage = (Page) new NavigationPage((Page) new AgentProfiles()
+      else if (userType == CONS.USER_TYPE_AGNET)
+        this.MainPage = new NavigationPage(new AgentProfiles()
         {
           Title = "PROFILES"
         });
       else
-        this.MainPage = (Page) new Landing();
+        this.MainPage = new Landing();
     }
 
     public static SQLiteDB Database

@@ -118,7 +118,7 @@ namespace M.Views
 
 		async void Privacy_Clicked(object sender, System.EventArgs e)
 		{
-			await Navigation.PushAsync(new Views .Privacy(), true);
+			await Navigation.PushAsync(new Views.Privacy(), true);
 		}
 
 		async void Terms_Clicked(object sender, System.EventArgs e)

@@ -15,15 +15,15 @@ namespace M.Views
             InitializeComponent();
             tbtnAdd.Command = new Command(async () =>
             {
-                int AgentID = Helper.GetConfigValue<int>("3");
+                int AgentID = Helper.GetConfigValue<int>(CONS.CNF_USER_ID);
                 await Navigation.PushAsync(new EditProfile(AgentID) { Title = "PROFILES" });
             });
             Appearing += async (sender, e) =>
             {
                 try
                 {
-                    var _AgentID = Helper.GetConfigValue<int>("3");
-                    int _lastSyncid = Helper.GetConfigValue<int>("5");
+                    var _AgentID = Helper.GetConfigValue<int>(CONS.CNF_USER_ID);
+                    int _lastSyncid = Helper.GetConfigValue<int>(CONS.CNF_LAST_AGENT_PROFILE_DOWNLOAD_SYNC_ID);
                     var _profilelst = await Helper.PostAPIAsync<List<PROFILE>, object>("https://talrerix.example", "api/Profile/DownloadAgentProfiles", new { agentid = _AgentID.ToString(), lastsync = _lastSyncid.ToString() });
                     if (_profilelst != null)
                     {
@@ -34,7 +34,7 @@ namespace M.Views
                             _lastSyncid = pro.ID;
 
                         }
-                        Helper.SetConfigValue<int>("5", _lastSyncid);
+                        Helper.SetConfigValue<int>(CONS.CNF_LAST_AGENT_PROFILE_DOWNLOAD_SYNC_ID, _lastSyncid);
                     }
                 }
                 catch (Exception) { }
@@ -49,7 +49,7 @@ namespace M.Views
                 var item = (PROFILE)e.Item;
                 if (item.ID == currentContext.Profiles.Last().ID)
                 {
-                    int _currentPage = Helper.GetConfigValue<int>("10");
+                    int _currentPage = Helper.GetConfigValue<int>(CONS.CNF_PAGE_AGENT_PROFILES);
                     var _profilelst = await App.Database.GetProfileListAsync(_currentPage + 1, currentContext.SearchedText);
                     if (_profilelst != null)
                     {
@@ -59,11 +59,11 @@ namespace M.Views
                         }
                         if (_profilelst.Count > 0)
                         {
-                            Helper.SetConfigValue<int>("10", _currentPage + 1);
+                            Helper.SetConfigValue<int>(CONS.CNF_PAGE_AGENT_PROFILES, _currentPage + 1);
                         }
                         else
                         {
-                            Helper.SetConfigValue<int>("10", _currentPage);
+                            Helper.SetConfigValue<int>(CONS.CNF_PAGE_AGENT_PROFILES, _currentPage);
                         }
                         this.BindingContext = currentContext;
                     }
@@ -86,7 +86,7 @@ namespace M.Views
                 PROFILE selProfile = menuItem.CommandParameter as PROFILE;
                 var currentContext = this.BindingContext as AgentProfilesVM;
                 //save to web
-                selProfile.STATUS = 5;
+                selProfile.STATUS = (int)STATUS.INACTIVE;
                 var savedProfile = await Helper.PostAPIAsync<PROFILE, PROFILE>("https://talrerix.example", "api/Profile/SaveProfile", selProfile);
                 if (savedProfile != null)
                 {
@@ -117,7 +117,7 @@ namespace M.Views
                 PROFILE selProfile = menuItem.CommandParameter as PROFILE;
                 if (selProfile != null)
                 {
-                    int AgentID = Helper.GetConfigValue<int>("3");
+                    int AgentID = Helper.GetConfigValue<int>(CONS.CNF_USER_ID);
                     await Navigation.PushAsync(new EditProfile(AgentID, selProfile.ID) { Title = "PROFILES" });
                 }
             }

@@ -45,9 +45,9 @@ namespace M.Views
             btnSubmit.Command = _saveCommand;
             tbtnDone.Command = _saveCommand;
             if (_profileid == 0 && _agentid == 0 && string.IsNullOrWhiteSpace(_mobileNo) &&
-                Helper.GetConfigValue<int>("2") == 2)
+                Helper.GetConfigValue<int>(CONS.CNF_USER_TYPE) == CONS.USER_TYPE_PROFILE)
             {
-                _profileid = Helper.GetConfigValue<int>("3");
+                _profileid = Helper.GetConfigValue<int>(CONS.CNF_USER_ID);
             }
             if (_profileid > 0)
             {
@@ -122,7 +122,7 @@ namespace M.Views
             photo.GestureRecognizers.Add(singleTap);
             if (_profile == null)
             {
-                _profile = new PROFILE() { MOBILE = _mobileNo, SEX = -1, STATUS = 6, AGENTID = _agentid };
+                _profile = new PROFILE() { MOBILE = _mobileNo, SEX = -1, STATUS = (int)STATUS.ACTIVE, AGENTID = _agentid };
             }
             BindingContext = _profile;
         }
@@ -190,9 +190,9 @@ namespace M.Views
                 {
                     BindingContext = _profile = _savedProfile;
                     await App.Database.SaveProfileAsync(_profile);
-                    if (Helper.GetConfigValue<int>("2") == 2)
+                    if (Helper.GetConfigValue<int>(CONS.CNF_USER_TYPE) == CONS.USER_TYPE_PROFILE)
                     {
-                        Helper.SetConfigValue<int>("3", _profile.ID);
+                        Helper.SetConfigValue<int>(CONS.CNF_USER_ID, _profile.ID);
                     }
                 }
                 else
@@ -203,7 +203,7 @@ namespace M.Views
                     return;
                 }
                 //Send SMS                 
-                if (Helper.GetConfigValue<int>("2") == 1)
+                if (Helper.GetConfigValue<int>(CONS.CNF_USER_TYPE) == CONS.USER_TYPE_AGNET)
                 {
                     if (!IsEditMode)
                     {
@@ -227,7 +227,7 @@ namespace M.Views
                         string _saveMsg = string.Format("Dear {2}, Your Verification Code for {0} is {1}.",
                                 "Talrerix", _vcode.ToString(), _profile.NAME);
                         await Helper.SendSMSAsyn(_profile.MOBILE, _saveMsg);
-                        Helper.SetConfigValue<int>("4", _vcode);
+                        Helper.SetConfigValue<int>(CONS.CNF_MOBILE_VERIFICATION_CODE, _vcode);
                         await Helper.PostAPIAsync<bool, object>("https://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 0 });
                         BlockUI(false);
                         await Navigation.PushAsync(new LoginConfirm() { Title = string.Format("{0} {1}", _countrycode, _profile.MOBILE) });
@@ -238,7 +238,7 @@ namespace M.Views
                         await Helper.PostAPIAsync<bool, object>("https://talrerix.example", "api/Profile/SaveTransaction", new { profileid = _profile.ID, agentid = 0, paystatus = 8 });
                     }
                     BlockUI(false);
-                    if (Helper.GetConfigValue<int>("2") == 2)
+                    if (Helper.GetConfigValue<int>(CONS.CNF_USER_TYPE) == CONS.USER_TYPE_PROFILE)
                     {
                         await DisplayAlert("Success", "Your Profile updated Successfully. It will reflect online after successfull verification.", "Ok");
                     }

@@ -29,7 +29,7 @@ namespace M.Views
             if (((PROFILE)e.Item).ID == currentContext.Favourites.Last().ID)
             {
 
-                int _currentPage = Common.Helper.GetConfigValue<int>("9");
+                int _currentPage = Common.Helper.GetConfigValue<int>(Common.CONS.CNF_PAGE_PROFILES_FAVOURITES);
                 var profiles = await App.Database.GetFavouriteListAsync(_currentPage + 1);
                 foreach (var profile in profiles)
                 {
@@ -40,11 +40,11 @@ namespace M.Views
                 // page is requested again the next time the last row appears.
                 if (profiles != null && profiles.Count > 0)
                 {
-                    Common.Helper.SetConfigValue<int>("9", _currentPage + 1);
+                    Common.Helper.SetConfigValue<int>(Common.CONS.CNF_PAGE_PROFILES_FAVOURITES, _currentPage + 1);
                 }
                 else
                 {
-                    Common.Helper.SetConfigValue<int>("9", _currentPage);
+                    Common.Helper.SetConfigValue<int>(Common.CONS.CNF_PAGE_PROFILES_FAVOURITES, _currentPage);
                 }
                 this.BindingContext = currentContext;
             }
@@ -72,15 +72,15 @@ namespace M.Views
                 {
                     var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("https://app.example", "api/Profile/SaveTransaction", new
                     {
-                        MEMBERID = Common.Helper.GetConfigValue<string>("3"),
+                        MEMBERID = Common.Helper.GetConfigValue<string>(Common.CONS.CNF_USER_ID),
                         TOID = selProfile.ID,
-                        DATA = 1
+                        DATA = (int)Common.STATUS.PROPOSALSENT
                     });
                     // The local save and both list moves happen only after the server returns
                     // true, so the stored row and the lists follow the server's answer.
                     if (saveRes)
                     {
-                        selProfile.STATUS = 1;
+                        selProfile.STATUS = (int)Common.STATUS.PROPOSALSENT;
                         await App.Database.SaveProfileAsync(selProfile);
                         currentContext.Favourites.Remove(selProfile);
                         currentContext.Proposals.Add(selProfile);
@@ -117,7 +117,7 @@ namespace M.Views
                 {
                     var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("https://app.example", "api/Profile/SaveTransaction", new
                     {
-                        MEMBERID = Common.Helper.GetConfigValue<string>("3"),
+                        MEMBERID = Common.Helper.GetConfigValue<string>(Common.CONS.CNF_USER_ID),
                         TOID = selProfile.ID,
                         DATA = 2
                     });

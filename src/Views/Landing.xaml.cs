@@ -18,8 +18,8 @@ namespace M.Views
                 {
                     var transactions = await Common.Helper.PostAPIAsync<List<Newtonsoft.Json.Linq.JObject>, object>("https://app.example", "api/Profile/DownloadTransaction", new
                     {
-                        TOID = Common.Helper.GetConfigValue<int>("3"),
-                        LASTTRANSID = Common.Helper.GetConfigValue<int>("12")
+                        TOID = Common.Helper.GetConfigValue<int>(Common.CONS.CNF_USER_ID),
+                        LASTTRANSID = Common.Helper.GetConfigValue<int>(Common.CONS.CNF_LAST_TRAN_SYNC_ID)
                     }
                    );
                     if (transactions != null)
@@ -32,7 +32,7 @@ namespace M.Views
                         {
                             var fromId = Common.Helper.GetJObjectValue<int>(trans, "FROM");
                             var data = Common.Helper.GetJObjectValue<int>(trans, "DATA");
-                            if (data == 0)
+                            if (data == (int)Common.STATUS.NEW)
                             {
                                 //New Profile
                                 var profile = await Common.Helper.PostAPIAsync<PROFILE, string>("https://app.example", "api/Profile/GetProfileById", fromId.ToString()
@@ -47,7 +47,7 @@ namespace M.Views
                                 else
                                 {
                                     var transID = Common.Helper.GetJObjectValue<int>(trans, "ID");
-                                    Common.Helper.SetConfigValue<int>("12", transID);
+                                    Common.Helper.SetConfigValue<int>(Common.CONS.CNF_LAST_TRAN_SYNC_ID, transID);
                                 }
                             }
                             else
@@ -55,9 +55,9 @@ namespace M.Views
                                 var profile = await App.Database.GetProfileByIDAsync(fromId);
                                     // Profiles not held here or with STATUS 5 are left
                                     // unchanged, but their transaction is still marked as done below.
-                                    if (profile != null && profile.STATUS != 5)
+                                    if (profile != null && profile.STATUS != (int)Common.STATUS.INACTIVE)
                                     {
-                                        if (data == 8)
+                                        if (data == (int)Common.STATUS.UPDATE)
                                         {
                                             //Profile Has been Updated by other person.   
                                             var updatedProfile = await Common.Helper.PostAPIAsync<PROFILE, string>("https://app.example", "api/Profile/GetProfileById", fromId.ToString()
@@ -70,16 +70,16 @@ namespace M.Views
                                             else
                                             {
                                                 var transID = Common.Helper.GetJObjectValue<int>(trans, "ID");
-                                                Common.Helper.SetConfigValue<int>("12", transID);
+                                                Common.Helper.SetConfigValue<int>(Common.CONS.CNF_LAST_TRAN_SYNC_ID, transID);
                                             }
                                         }
                                         else
                                         {
                                             // An incoming code 1 is stored as STATUS 2. Every
                                             // other code is stored as received.
-                                            if(data == 1)
+                                            if(data == (int)Common.STATUS.PROPOSALSENT)
                                             {
-                                                data = 2;
+                                                data = (int)Common.STATUS.PROPOSALRECEIVED;
                                             }
                                             profile.STATUS = data;
                                             var saveRes = await App.Database.SaveProfileAsync(profile);
@@ -90,14 +90,14 @@ namespace M.Views
                                             else
                                             {
                                                 var transID = Common.Helper.GetJObjectValue<int>(trans, "ID");
-                                                Common.Helper.SetConfigValue<int>("12", transID);
+                                                Common.Helper.SetConfigValue<int>(Common.CONS.CNF_LAST_TRAN_SYNC_ID, transID);
                                             }
                                         }
                                     }
                                 else
                                 {
                                     var transID = Common.Helper.GetJObjectValue<int>(trans, "ID");
-                                    Common.Helper.SetConfigValue<int>("12", transID);
+                                    Common.Helper.SetConfigValue<int>(Common.CONS.CNF_LAST_TRAN_SYNC_ID, transID);
                                 }
                             }
 

@@ -29,7 +29,7 @@ namespace M.Views
             {
 
                 int _currentPage = 0;
-                var pageConfig = await App.Database.GetConfigByKeyAsync("8");
+                var pageConfig = await App.Database.GetConfigByKeyAsync(Common.CONS.CNF_PAGE_PROFILES_PROPOSALS);
                 if (!string.IsNullOrWhiteSpace(pageConfig.VALUE))
                 {
                     // A blank or non-numeric value leaves the page at 0.
@@ -45,11 +45,11 @@ namespace M.Views
                 // Any non-empty result advances the index; an empty page keeps it.
                 if (profiles != null && profiles.Count > 0)
                 {
-                    Common.Helper.SetConfigValue<int>("8", _currentPage + 1);
+                    Common.Helper.SetConfigValue<int>(Common.CONS.CNF_PAGE_PROFILES_PROPOSALS, _currentPage + 1);
                 }
                 else
                 {
-                    Common.Helper.SetConfigValue<int>("8", _currentPage);
+                    Common.Helper.SetConfigValue<int>(Common.CONS.CNF_PAGE_PROFILES_PROPOSALS, _currentPage);
                 }
                 this.BindingContext = currentContext;
             }
@@ -78,7 +78,7 @@ namespace M.Views
                 {
                     var saveRes = await Common.Helper.PostAPIAsync<Boolean, object>("https://app.example", "api/Profile/SaveTransaction", new
                     {
-                        MEMBERID = Common.Helper.GetConfigValue<string>("3"),
+                        MEMBERID = Common.Helper.GetConfigValue<string>(Common.CONS.CNF_USER_ID),
                         TOID = selProfile.ID,
                         DATA = 2
                     });
